@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
+using MouseButtons = System.Windows.Forms.MouseButtons;
 
 namespace XboxControl
 {
