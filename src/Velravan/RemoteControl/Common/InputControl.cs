@@ -201,7 +201,8 @@ namespace Velravan.RemoteControl.Common
             if (Native.GetKeyboardState(keys))
             {
                 keys[(int)Keys.ShiftKey] = left || right == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.ShiftKey] = left == true ? (byte)1 : (byte)0;
+                keys[(int)Keys.LShiftKey] = left == true ? (byte)1 : (byte)0;
+                keys[(int)Keys.RShiftKey] = right == true ? (byte)1 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
