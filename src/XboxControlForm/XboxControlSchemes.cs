@@ -86,7 +86,8 @@ namespace XboxControlForm
 
         /// <summary>
         /// A missing attribute leaves the current value unchanged, and a value that cannot be
-        /// parsed falls back to the given default.
+        /// parsed falls back to the given default. The Bind elements are read back as ToXml writes
+        /// them.
         /// </summary>
         public void FromXml(XmlElement element)
         {
@@ -103,6 +104,36 @@ namespace XboxControlForm
             if (element.HasAttribute("MouseWheelSpeed"))
             {
                 this.MouseWheelSpeed = TryConvertFloat(element.Attributes["MouseWheelSpeed"].Value, 10.0f);
+            }
+
+            // A binding list that is present replaces the current one. A Bind whose names do not
+            // parse is left out.
+            if (element["ButtonToKeyboard"] != null)
+            {
+                this.ButtonToKeyboard = new List<KeyValuePair<Buttons, Keys>>();
+                foreach (XmlElement bind in element["ButtonToKeyboard"].SelectNodes("Bind"))
+                {
+                    Buttons b;
+                    Keys k;
+                    if (Enum.TryParse(bind.GetAttribute("Button"), out b) && Enum.TryParse(bind.GetAttribute("Key"), out k))
+                    {
+                        this.AddBind(b, k);
+                    }
+                }
+            }
+
+            if (element["ButtonToMouse"] != null)
+            {
+                this.ButtonToMouse = new List<KeyValuePair<Buttons, MouseButtons>>();
+                foreach (XmlElement bind in element["ButtonToMouse"].SelectNodes("Bind"))
+                {
+                    Buttons b;
+                    MouseButtons m;
+                    if (Enum.TryParse(bind.GetAttribute("Button"), out b) && Enum.TryParse(bind.GetAttribute("MouseButton"), out m))
+                    {
+                        this.AddBind(b, m);
+                    }
+                }
             }
         }
 

@@ -26,7 +26,7 @@ namespace XboxControl.Tests
             return File.Exists(TracePath) ? File.ReadAllLines(TracePath) : new string[0];
         }
 
-        static string Key(Keys k, int flags)
+        internal static string Key(Keys k, int flags)
         {
             return string.Format("key vk=0x{0:x} scan=0x{1:x} flags=0x{2:x}", (int)k, Native.MapVirtualKey((uint)k, 0), flags);
         }

@@ -12,11 +12,16 @@ namespace XboxControl.Tests
     /// </summary>
     public class InputTests
     {
-        internal static void Tick(string pads)
+        internal static void SetPads(string pads)
         {
             string path = Path.Combine(Path.GetTempPath(), "xboxcontrol-pad.txt");
             File.WriteAllText(path, pads);
             Environment.SetEnvironmentVariable("XNA_INPUT_FILE", path);
+        }
+
+        internal static void Tick(string pads)
+        {
+            SetPads(pads);
             Input.Update();
         }
 
