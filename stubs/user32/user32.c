@@ -138,11 +138,12 @@ unsigned SendInput(unsigned nInputs, INPUT *pInputs, int cbSize)
     for (unsigned i = 0; i < nInputs; i++)
     {
         INPUT *in = &pInputs[i];
+        KeyCode code = in->type == 0 ? 0 : XKeysymToKeycode(d, KeysymOf(in->ki.wVk));
         Trace(in);
         if (in->type == 0)
             Mouse(d, &in->mi);
-        else if (XKeysymToKeycode(d, KeysymOf(in->ki.wVk)))
-            XTestFakeKeyEvent(d, XKeysymToKeycode(d, KeysymOf(in->ki.wVk)), !(in->ki.dwFlags & 0x0002), CurrentTime);
+        else if (code)
+            XTestFakeKeyEvent(d, code, !(in->ki.dwFlags & 0x0002), CurrentTime);
     }
     XSync(d, False);
     return nInputs;
