@@ -103,7 +103,7 @@ namespace XboxControlForm
 
             if (element.HasAttribute("MouseWheelSpeed"))
             {
-                this.MouseWheelSpeed = TryConvertFloat(element.Attributes["MouseWheelSpeed"].Value, 10.0f);
+                this.MouseWheelSpeed = TryConvertFloat(element.Attributes["MouseWheelSpeed"].Value, 120.0f);
             }
 
             // A binding list that is present replaces the current one. A Bind whose names do not
@@ -208,7 +208,7 @@ namespace XboxControlForm
                 if (scrollCounter >= i)
                 {
                     scrollCounter = 0;
-                    wheelMove = Math.Sign(scroll.Y) * 120;
+                    wheelMove = (int)(Math.Sign(scroll.Y) * this.MouseWheelSpeed);
                 }
                 idleCount = 0;
             }
@@ -231,7 +231,7 @@ namespace XboxControlForm
                 if (hscrollCounter >= i)
                 {
                     hscrollCounter = 0;
-                    wheelMove = Math.Sign(scroll.X) * 120;
+                    wheelMove = (int)(Math.Sign(scroll.X) * this.MouseWheelSpeed);
                 }
                 idleCount = 0;
                 if (wheelMove != 0)

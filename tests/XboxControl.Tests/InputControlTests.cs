@@ -70,7 +70,7 @@ namespace XboxControl.Tests
             Assert.Equal(new[] { Key(Keys.LControlKey, 0), Key(Keys.LControlKey, 2), Key(Keys.LControlKey, 2) }, Trace());
 
             InputControl.SendKeyboardInput(Keys.RWin, InputControl.ButtonAction.Down);
-            Assert.Equal(new byte[] { 0, 1 }, new[] { KeyState()[(int)Keys.LWin], KeyState()[(int)Keys.RWin] });
+            Assert.Equal(new byte[] { 0, 0x80 }, new[] { KeyState()[(int)Keys.LWin], KeyState()[(int)Keys.RWin] });
             InputControl.SendKeyboardInput(Keys.RWin, InputControl.ButtonAction.Up);
             Assert.Equal(0, KeyState()[(int)Keys.RWin]);
         }
@@ -114,7 +114,7 @@ namespace XboxControl.Tests
             Assert.True(InputControl.SetCtrlKey(true, false));
             Assert.True(InputControl.SetAltKey(true, true));
             Assert.True(InputControl.SetWinKey(false, true));
-            Assert.Equal(new byte[] { 1, 0, 1, 1, 1, 0, 1, 1, 1, 0, 1 }, Modifiers());
+            Assert.Equal(new byte[] { 0x80, 0, 0x80, 0x80, 0x80, 0, 0x80, 0x80, 0x80, 0, 0x80 }, Modifiers());
 
             Assert.True(InputControl.ReleaseAllModifiers());
             Assert.Equal(new byte[11], Modifiers());

@@ -110,7 +110,7 @@ namespace XboxControl.Tests
             doc.LoadXml("<Scheme MouseSpeed='fast' MouseWheelSpeed=''><ButtonToKeyboard><Bind Button='Back' Key='Escape' /><Bind Button='Turbo' Key='A' /></ButtonToKeyboard></Scheme>");
             copy.MouseAcceleration = 3;
             copy.FromXml(doc.DocumentElement);
-            Assert.Equal(new[] { 3f, 10f, 10f }, new[] { copy.MouseAcceleration, copy.MouseSpeed, copy.MouseWheelSpeed });
+            Assert.Equal(new[] { 3f, 10f, 120f }, new[] { copy.MouseAcceleration, copy.MouseSpeed, copy.MouseWheelSpeed });
             Assert.Equal(Buttons.Back, copy.ButtonToKeyboard[0].Key);
             Assert.Equal(Keys.Escape, copy.ButtonToKeyboard[0].Value);
             Assert.Single(copy.ButtonToKeyboard);

@@ -172,7 +172,7 @@ namespace Velravan.RemoteControl.Common
         /// </summary>
         public static bool ReleaseAllModifiers()
         {
-            byte[] keys = new byte[255];
+            byte[] keys = new byte[256];
 
             if (Native.GetKeyboardState(keys))
             {
@@ -196,13 +196,13 @@ namespace Velravan.RemoteControl.Common
 
         public static bool SetShift(bool left, bool right)
         {
-            byte[] keys = new byte[255];
+            byte[] keys = new byte[256];
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.ShiftKey] = left || right == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.LShiftKey] = left == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.RShiftKey] = right == true ? (byte)1 : (byte)0;
+                keys[(int)Keys.ShiftKey] = left || right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LShiftKey] = left == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RShiftKey] = right == true ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -216,14 +216,14 @@ namespace Velravan.RemoteControl.Common
         /// </summary>
         public static bool SetCtrlKey(bool left, bool right)
         {
-            byte[] keys = new byte[255];
+            byte[] keys = new byte[256];
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.ControlKey] = left || right == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.ControlKey] = left || right == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.LControlKey] = left == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.RControlKey] = right == true ? (byte)1 : (byte)0;
+                keys[(int)Keys.ControlKey] = left || right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.ControlKey] = left || right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LControlKey] = left == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RControlKey] = right == true ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -233,14 +233,14 @@ namespace Velravan.RemoteControl.Common
 
         public static bool SetAltKey(bool left, bool right)
         {
-            byte[] keys = new byte[255];
+            byte[] keys = new byte[256];
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.Menu] = left || right == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.Menu] = left || right == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.LMenu] = left == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.RMenu] = right == true ? (byte)1 : (byte)0;
+                keys[(int)Keys.Menu] = left || right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.Menu] = left || right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LMenu] = left == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RMenu] = right == true ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -253,12 +253,12 @@ namespace Velravan.RemoteControl.Common
         /// </summary>
         public static bool SetWinKey(bool left, bool right)
         {
-            byte[] keys = new byte[255];
+            byte[] keys = new byte[256];
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.LWin] = left == true ? (byte)1 : (byte)0;
-                keys[(int)Keys.RWin] = right == true ? (byte)1 : (byte)0;
+                keys[(int)Keys.LWin] = left == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RWin] = right == true ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
