@@ -63,7 +63,7 @@ namespace Velravan.RemoteControl.Common
 
             input[0].type = (int)Native.InputType.Keyboard;
             input[0].ki.wVk = (short)virtualKey;
-            input[0].ki.wScan = (short)Native.MapVirtualKey((uint)virtualKey, (uint)0);
+            input[0].ki.wScan = (short)Native.MapVirtualKey((uint)virtualKey, 0);
             input[0].ki.dwFlags = flags == ButtonAction.Up ? (int)Native.KeyboardEventTFlags.KeyUp : (int)Native.KeyboardEventTFlags.None;
             input[0].ki.dwFlags |= Array.IndexOf<Keys>(ExtendedKeys, virtualKey) > -1 ? (int)Native.KeyboardEventTFlags.ExtendedKey : (int)Native.KeyboardEventTFlags.None;
             // Modifiers are never in ExtendedKeys, so dwFlags equals None exactly when this is a
@@ -77,7 +77,7 @@ namespace Velravan.RemoteControl.Common
                     InputControl.SetWinKey(LWin, input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None);
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !RWin)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     RWin = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
@@ -85,56 +85,56 @@ namespace Velravan.RemoteControl.Common
                     InputControl.SetWinKey(input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None, RWin);
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !LWin)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     LWin = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
                 case Keys.RControlKey:
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !RCtrl)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     RCtrl = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
                 case Keys.LControlKey:
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !LCtrl)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     LCtrl = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
                 case Keys.LMenu:
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !LAlt)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     LAlt = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
                 case Keys.RMenu:
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !RAlt)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     RAlt = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
                 case Keys.RShiftKey:
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !RShift)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     RShift = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
                 case Keys.LShiftKey:
                     if (input[0].ki.dwFlags != (int)Native.KeyboardEventTFlags.None || !LShift)
                     {
-                        Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                        Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     }
                     LShift = input[0].ki.dwFlags == (int)Native.KeyboardEventTFlags.None;
                     break;
 
                 default:
                     // All other keys are sent as requested, with no held-state tracking.
-                    Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                    Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                     break;
             }                       
         }
@@ -156,13 +156,13 @@ namespace Velravan.RemoteControl.Common
             // Without Absolute, dx and dy are relative moves and go through the system pointer
             // speed and acceleration. With Absolute, they are normalised to the range 0 to 65535
             // across the screen.
-            Native.MouseEventTFlags e = (Native.MouseEventTFlags)((absolute) ? (uint)Native.MouseEventTFlags.Absolute | (uint)Native.MouseEventTFlags.Move : (uint)Native.MouseEventTFlags.Move);
+            Native.MouseEventTFlags e = absolute ? Native.MouseEventTFlags.Absolute | Native.MouseEventTFlags.Move : Native.MouseEventTFlags.Move;
 
             // The wheel flag is added only for a nonzero amount. The Move flag is always set, so a
             // wheel-only call also carries a zero-length move.
             input[0].mi.dwFlags = input[0].mi.mouseData == 0 ? (int)e : (int)e | (int)Native.MouseEventTFlags.Horizontal;
 
-            Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+            Native.SendInput(1, input, Marshal.SizeOf(input[0]));
         }
 
         /// <summary>
@@ -200,9 +200,9 @@ namespace Velravan.RemoteControl.Common
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.ShiftKey] = left || right == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.LShiftKey] = left == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.RShiftKey] = right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.ShiftKey] = left || right ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LShiftKey] = left ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RShiftKey] = right ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -220,10 +220,9 @@ namespace Velravan.RemoteControl.Common
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.ControlKey] = left || right == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.ControlKey] = left || right == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.LControlKey] = left == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.RControlKey] = right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.ControlKey] = left || right ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LControlKey] = left ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RControlKey] = right ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -237,10 +236,9 @@ namespace Velravan.RemoteControl.Common
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.Menu] = left || right == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.Menu] = left || right == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.LMenu] = left == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.RMenu] = right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.Menu] = left || right ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LMenu] = left ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RMenu] = right ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -257,8 +255,8 @@ namespace Velravan.RemoteControl.Common
 
             if (Native.GetKeyboardState(keys))
             {
-                keys[(int)Keys.LWin] = left == true ? (byte)0x80 : (byte)0;
-                keys[(int)Keys.RWin] = right == true ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.LWin] = left ? (byte)0x80 : (byte)0;
+                keys[(int)Keys.RWin] = right ? (byte)0x80 : (byte)0;
 
                 return Native.SetKeyboardState(keys);
             }
@@ -280,11 +278,11 @@ namespace Velravan.RemoteControl.Common
             input[0].mi.dy = deltaY;
             input[0].mi.mouseData = deltaWheel;
             
-            Native.MouseEventTFlags e = (Native.MouseEventTFlags)((absolute) ? (uint)Native.MouseEventTFlags.Absolute | (uint)Native.MouseEventTFlags.Move : (uint)Native.MouseEventTFlags.Move);
+            Native.MouseEventTFlags e = absolute ? Native.MouseEventTFlags.Absolute | Native.MouseEventTFlags.Move : Native.MouseEventTFlags.Move;
 
             input[0].mi.dwFlags = input[0].mi.mouseData == 0 ? (int)e : (int)e | (int)Native.MouseEventTFlags.Wheel;
 
-            Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+            Native.SendInput(1, input, Marshal.SizeOf(input[0]));
         }
 
         /// <summary>
@@ -329,7 +327,7 @@ namespace Velravan.RemoteControl.Common
             // least 50 ms. After that the event is dropped without notice.
             for (int i = 0; i < 50; i++)
             {
-                dwSuccess = Native.SendInput((uint)1, input, Marshal.SizeOf(input[0]));
+                dwSuccess = Native.SendInput(1, input, Marshal.SizeOf(input[0]));
                 if (dwSuccess != 0)
                 {
                     break;
