@@ -46,9 +46,9 @@ namespace XboxControl
             Microsoft.Xna.Framework.Input.Mouse.SetPosition(Mouse.X + x, Mouse.Y + y);
         }
 
-        public static bool WasPressed(Keys b)
+        public static bool WasPressed(Keys k)
         {
-            return (Keyboard.IsKeyDown(b) && oldKeyboard.IsKeyUp(b));
+            return (Keyboard.IsKeyDown(k) && oldKeyboard.IsKeyUp(k));
         }
 
         /// <summary>
@@ -78,9 +78,9 @@ namespace XboxControl
             return Input.WasPressed((int)i, b);
         }
 
-        public static bool WasReleased(Keys b)
+        public static bool WasReleased(Keys k)
         {
-            return (Keyboard.IsKeyUp(b) && oldKeyboard.IsKeyDown(b));
+            return (Keyboard.IsKeyUp(k) && oldKeyboard.IsKeyDown(k));
         }
 
         public static bool WasReleased(int i, Buttons b)

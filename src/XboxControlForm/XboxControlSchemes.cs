@@ -204,8 +204,8 @@ namespace XboxControlForm
                 scrollCounter++;
                 // Ticks per wheel notch. Full tilt gives 0, which is one notch every tick. Half
                 // tilt gives 5, so the counter reaches it on the fifth tick.
-                float i = (1 - Math.Abs(scroll.Y)) * 10;
-                if (scrollCounter >= i)
+                float ticksPerNotch = (1 - Math.Abs(scroll.Y)) * 10;
+                if (scrollCounter >= ticksPerNotch)
                 {
                     scrollCounter = 0;
                     wheelMove = (int)(Math.Sign(scroll.Y) * this.MouseWheelSpeed);
@@ -227,8 +227,8 @@ namespace XboxControlForm
             if (scroll.X != 0)
             {
                 hscrollCounter++;
-                float i = (1 - Math.Abs(scroll.X)) * 10;
-                if (hscrollCounter >= i)
+                float ticksPerNotch = (1 - Math.Abs(scroll.X)) * 10;
+                if (hscrollCounter >= ticksPerNotch)
                 {
                     hscrollCounter = 0;
                     wheelMove = (int)(Math.Sign(scroll.X) * this.MouseWheelSpeed);
@@ -263,9 +263,9 @@ namespace XboxControlForm
             this.ButtonToKeyboard.Add(new KeyValuePair<Buttons, Keys>(b, k));
         }
 
-        public void AddBind(Buttons b, MouseButtons k)
+        public void AddBind(Buttons b, MouseButtons m)
         {
-            this.ButtonToMouse.Add(new KeyValuePair<Buttons, MouseButtons>(b, k));
+            this.ButtonToMouse.Add(new KeyValuePair<Buttons, MouseButtons>(b, m));
         }
 
         public void TriggerLastMove()
@@ -298,17 +298,17 @@ namespace XboxControlForm
             return false;
         }
 
-        private bool Bind(Buttons b, MouseButtons k)
+        private bool Bind(Buttons b, MouseButtons m)
         {
             if (Input.WasPressed(b))
             {
-                Velravan.RemoteControl.Common.InputControl.MouseClick(k, Velravan.RemoteControl.Common.InputControl.ButtonAction.Down);
+                Velravan.RemoteControl.Common.InputControl.MouseClick(m, Velravan.RemoteControl.Common.InputControl.ButtonAction.Down);
                 return true;
             }
 
             if (Input.WasReleased(b))
             {
-                Velravan.RemoteControl.Common.InputControl.MouseClick(k, Velravan.RemoteControl.Common.InputControl.ButtonAction.Up);
+                Velravan.RemoteControl.Common.InputControl.MouseClick(m, Velravan.RemoteControl.Common.InputControl.ButtonAction.Up);
                 return true;
             }
 
